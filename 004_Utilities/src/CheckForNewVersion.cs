@@ -20,6 +20,11 @@ namespace Utilities
         private static string NewVersionURL;
         private static string filePath;
 
+        /// <summary>
+        /// Where the version files live; a run or a test points it at another server.
+        /// </summary>
+        public static string UpdateServerBaseAddress { get; set; } = "https://downloads.example/files/";
+
 
         private static void Initialize()
         {
@@ -37,10 +42,10 @@ namespace Utilities
             Version version = name.Version;
             string currentVersion = version != null ? version.ToString() : "unknown";
             log.Info("Checking for new version. Current version is " + currentVersion);
-            VersionCheckURL = "https://downloads.example/files/" + versionCheckFileName;
-            if (httpClient == null)
-            {   Initialize();
-            }
+            VersionCheckURL = UpdateServerBaseAddress + versionCheckFileName;
+            // A check that found no new version disposed the client, so each check starts a new one.
+            httpClient = null;
+            Initialize();
             HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Get, VersionCheckURL);
 
             try
