@@ -13,7 +13,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using static DopplerDFLibrary.DirectionFinder;
-using static DopplerDFLibrary.GeographicConversions;
+using DopplerDFLibrary.GeographicConversions;
 
 
 namespace DopplerDFLibrary

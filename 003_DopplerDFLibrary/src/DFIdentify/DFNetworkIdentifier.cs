@@ -23,7 +23,7 @@ namespace DopplerDFLibrary.DFIdentify
         private static string status = "IDLE";
         private static Visibility haveOne = Visibility.Collapsed;
 
-        private static Timer pollTimer;
+        private static System.Timers.Timer pollTimer;
 
         public static ObservableCollection<DFIdentification> LocalDirectionFinders
         {
@@ -43,7 +43,7 @@ namespace DopplerDFLibrary.DFIdentify
 
         public static void MonitorNetworkForDFs()
         {
-            pollTimer = new Timer();
+            pollTimer = new System.Timers.Timer();
             pollTimer.Interval = 1000;
             pollTimer.Elapsed += (s, o) =>
             {

@@ -642,7 +642,7 @@ namespace DopplerDFLibrary.GeographicConversions
                         double UTM_Northing;
                         char letter;
                         UTM.Convert_Geodetic_To_UTM(latitude.Value, longitude.Value, out utm_zone, out letter, out UTM_Easting, out UTM_Northing);
-                        return utm_zone.ToString("Zone #") + letter.ToString() + ", " + UTM_Easting.ToString("#E, ") + UTM_Northing.ToString("#N0");
+                        return utm_zone.ToString("Zone #") + letter.ToString() + ", " + UTM_Easting.ToString("0") + "E, " + UTM_Northing.ToString("0") + "N";
                     }
             }
             // Any value outside the enum gives an empty string.
