@@ -289,10 +289,10 @@ namespace DopplerDFLibrary
                                 {
                                     log.Info("DF on " + ipAddress.ToString() + " ready for connection");
 
+                                    // Set before the report, so the unit is reported as found.
+                                    newDfI.Found = true;
                                     dfFoundFunc?.Report(newDfI);
                                 }
-
-                                newDfI.Found = true;
                             }
                         }
                     }
