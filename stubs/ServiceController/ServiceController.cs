@@ -70,8 +70,9 @@ namespace System.ServiceProcess
         public void Start()
         {
             if (stoppedCommandLine == null) throw new InvalidOperationException($"Service {ServiceName} has no command line to start.");
-            var start = new ProcessStartInfo(stoppedCommandLine[0]) { WorkingDirectory = stoppedDirectory };
-            foreach (string arg in stoppedCommandLine.Skip(1)) start.ArgumentList.Add(arg);
+            // In the background with no input or output, as the mono-service script starts it.
+            var start = new ProcessStartInfo("/bin/sh") { WorkingDirectory = stoppedDirectory };
+            foreach (string arg in new[] { "-c", "\"$@\" </dev/null >/dev/null 2>&1 &", "sh" }.Concat(stoppedCommandLine)) start.ArgumentList.Add(arg);
             Process.Start(start).WaitForExit();
         }
 
