@@ -71,9 +71,10 @@ namespace Tests
 
             Assert.True(progress.Reports.Count > 1);
             Assert.Equal(1.0, progress.Reports[^1]);
-            // Starting the installer elevated is a Windows step; here the shell refuses it.
+            // An installer without a valid signature is deleted and never started.
             Assert.False(started);
-            Assert.Equal("Installer launch was cancelled or failed", message);
+            Assert.Equal("Installer signature is not valid", message);
+            Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "Setup.exe")));
         }
 
         [Fact]

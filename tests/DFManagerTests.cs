@@ -73,7 +73,7 @@ namespace Tests
             var search = DFManager.FindDFsOnNetwork(cts.Token, reports);
 
             WaitFor(() => DFManager.DiscoveredDFs.ContainsKey("127.0.0.9"), 10, () => UnitPackets.Send(
-                UnitPackets.Beacon("Doppler DDF6510", ip, 5009, Mac),
+                UnitPackets.Beacon("Doppler DDF6510", ip, 50009, Mac),
                 UnitPackets.Beacon("Doppler DDF1234", new byte[] { 127, 0, 0, 10 }, 5010, Mac)));
             Assert.Empty(reports.Seen);
             Assert.False(DFManager.DiscoveredDFs.ContainsKey("127.0.0.10"));
@@ -81,6 +81,7 @@ namespace Tests
             UnitPackets.Send(UnitPackets.Status(ip, -33.5f, 151.25f, 3, 1, 0x38), UnitPackets.Status(ip, -33.5f, 151.25f, 3, 1, 0x38));
             WaitFor(() => reports.Count("127.0.0.9", true) == 1, 5);
             DFManager.DiscoveredDFs.TryGetValue("127.0.0.9", out var df);
+            Assert.Equal(50009, df.IPort);
             Assert.Equal(-33.5f, df.Latitude);
             Assert.Equal(151.25f, df.Longitude);
             Assert.Equal(DFIdentification.ReceiverType.ICOM_R8600, df.Receiver);

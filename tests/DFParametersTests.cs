@@ -90,6 +90,14 @@ namespace Tests
         }
 
         [Fact]
+        public void FirstReportOfTheStartingReceiverClearsScanAndSearch()
+        {
+            var p = new DFParameters();
+            p.Decode(DFParameters.DFSettingsMsg, Ascii("6,0\r"));
+            Assert.False(p.ReceiverInUseSupportsScanAndSearch);
+        }
+
+        [Fact]
         public void IcomR8600FrequencyReplySetsRxFrequency()
         {
             var p = new DFParameters();

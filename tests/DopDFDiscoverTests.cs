@@ -17,7 +17,7 @@ namespace Tests
             while (DateTime.Now < until)
             {
                 UnitPackets.Send(
-                    UnitPackets.Beacon("Doppler DDF6510", ip, 5001, Mac),
+                    UnitPackets.Beacon("Doppler DDF6510", ip, 50001, Mac),
                     UnitPackets.Status(ip, 38.5f, -77.25f, 2, 7, 0x18),
                     UnitPackets.Beacon("Doppler DDF9999", new byte[] { 127, 0, 0, 2 }, 5002, Mac),
                     UnitPackets.Beacon("Doppler DDF6510", new byte[] { 127, 0, 0, 3 }, 5003, Mac)[..26]);
@@ -34,7 +34,7 @@ namespace Tests
             var unit = Assert.Single(units);
             Assert.Equal("Doppler DDF6510", (string)unit["DFModel"]);
             Assert.Equal("127.0.0.1", (string)unit["IPAddressStr"]);
-            Assert.Equal(5001, (int)unit["IPort"]);
+            Assert.Equal(50001, (int)unit["IPort"]);
             Assert.Equal("00-C0-4E-01-02-03", (string)unit["MacAdddress"]);
             Assert.Equal("2.7", (string)unit["Version"]);
             Assert.Equal(38.5f, (float)unit["Latitude"]);
@@ -45,6 +45,32 @@ namespace Tests
 
             Thread.Sleep(6500);
             Assert.Equal(string.Empty, UnitPackets.ReadPipe());
+        }
+
+        [Fact]
+        public async Task PipeAnswersWhileNewUnitsArrive()
+        {
+            using var service = new DiscoverService(Path.Combine(Path.GetTempPath(), "dopdfdiscover-test.lock"));
+            using var flood = new CancellationTokenSource();
+            var sender = Task.Run(() =>
+            {
+                for (int n = 0; !flood.IsCancellationRequested; n++)
+                {
+                    UnitPackets.Send(UnitPackets.Beacon("Doppler DDF6510", new byte[] { 10, (byte)(n >> 16), (byte)(n >> 8), (byte)n }, 5001, Mac));
+                    Thread.Sleep(1);
+                }
+            });
+            var until = DateTime.Now.AddSeconds(20);
+            // Reads are spaced, as the service's clients space them: a read right after another
+            // can reach the pipe the service is closing.
+            do { Assert.True(DateTime.Now < until, "no unit listed"); Thread.Sleep(300); } while (string.IsNullOrEmpty(UnitPackets.ReadPipe()));
+            for (int read = 0; read < 20; read++)
+            {
+                Thread.Sleep(300);
+                Assert.False(string.IsNullOrEmpty(UnitPackets.ReadPipe()), $"read {read} got nothing");
+            }
+            flood.Cancel();
+            await sender;
         }
     }
 }

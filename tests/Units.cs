@@ -17,7 +17,7 @@ namespace Tests
     /// </summary>
     internal static class UnitPackets
     {
-        public static byte[] Beacon(string model, byte[] ip, short port, byte[] mac)
+        public static byte[] Beacon(string model, byte[] ip, ushort port, byte[] mac)
         {
             var bytes = new byte[27];
             Encoding.ASCII.GetBytes(model, 0, 15, bytes, 0);

@@ -582,6 +582,8 @@ internal class AlvoVoModel : Notifier
                     return false;
                 }
             }
+            // The loop also ends when no answer came in time; the port is released for the service.
+            flashClient?.Close();
         }
         catch (Exception)
         {
@@ -723,7 +725,7 @@ internal class AlvoVoModel : Notifier
                 macAddress = "MAC Address: " + readBuffer[21].ToString("X2") + "-" + readBuffer[22].ToString("X2") + "-" +
                     readBuffer[23].ToString("X2") + "-" + readBuffer[24].ToString("X2") + "-" +
                     readBuffer[25].ToString("X2") + "-" + readBuffer[26].ToString("X2");
-                uint serial = BitConverter.ToUInt32(new byte[] { 0, readBuffer[26], readBuffer[25], readBuffer[24] }, 0) + 1000u - (uint)baseMacAddress;
+                uint serial = BitConverter.ToUInt32(new byte[] { readBuffer[26], readBuffer[25], readBuffer[24], 0 }, 0) + 1000u - (uint)baseMacAddress;
                 SerialNumber = "Serial Number: " + serial.ToString();
                 FlashStatusMessage = "Doppler DF Found. Connecting...";
 

@@ -63,17 +63,18 @@ namespace DopDFDiscover
             TimeOutTimer.Elapsed += (object s,ElapsedEventArgs o) => {
                 TimeOutTimer.Stop();
                 // Keys are collected first because removing entries while enumerating a Dictionary
-                // throws InvalidOperationException.
+                // throws InvalidOperationException. The lock keeps the UDP task from adding
+                // entries meanwhile.
                 List<string> RemoveKeys = new List<string>();
-                foreach (var kv in discoveredDFs)
-                {
-                    if (DateTime.Now - kv.Value.UpdateTime > TimeSpan.FromSeconds(5))
-                    {
-                        RemoveKeys.Add(kv.Key);
-                    }
-                }
                 lock (lockObject)
                 {
+                    foreach (var kv in discoveredDFs)
+                    {
+                        if (DateTime.Now - kv.Value.UpdateTime > TimeSpan.FromSeconds(5))
+                        {
+                            RemoveKeys.Add(kv.Key);
+                        }
+                    }
                     foreach (var key in RemoveKeys)
                     {
                         discoveredDFs.Remove(key);
@@ -117,7 +118,11 @@ namespace DopDFDiscover
                 di.Attributes = FileAttributes.Directory | FileAttributes.Hidden;
                 string filePath = System.IO.Path.Combine(directoryPath, "DFDiscoverData.txt");
 
-                var dict = discoveredDFs.Values.ToList();
+                List<DFIdentification> dict;
+                lock (lockObject)
+                {
+                    dict = discoveredDFs.Values.ToList();
+                }
                 if (dict.Count == 0)
                 {
                     File.Delete(filePath);
@@ -154,13 +159,16 @@ namespace DopDFDiscover
                         using (StreamWriter w = new StreamWriter(server))
                         {
                             List<DFIdentification> identifiedDFs = new List<DFIdentification>();
-                            foreach (var kv in discoveredDFs)
+                            lock (lockObject)
                             {
-                                // The sweep runs only once a second, so stale entries are filtered
-                                // here as well.
-                                if (DateTime.Now - kv.Value.UpdateTime < TimeSpan.FromSeconds(5))
+                                foreach (var kv in discoveredDFs)
                                 {
-                                    identifiedDFs.Add(kv.Value);
+                                    // The sweep runs only once a second, so stale entries are filtered
+                                    // here as well.
+                                    if (DateTime.Now - kv.Value.UpdateTime < TimeSpan.FromSeconds(5))
+                                    {
+                                        identifiedDFs.Add(kv.Value);
+                                    }
                                 }
                             }
                             if (identifiedDFs.Count > 0)
@@ -174,6 +182,8 @@ namespace DopDFDiscover
                 }
                 catch
                 {
+                    // Stopping the service cancels the token and ends the loop.
+                    run = !ct.IsCancellationRequested;
                 }
 
             });
@@ -213,6 +223,8 @@ namespace DopDFDiscover
                     File.AppendAllText(filepath, $"Exception {e.Message}\r\n");
 
                 }
+                // Stopping the service closes the client, which ends a Receive that is waiting.
+                ct.Register(() => receivingClient?.Close());
 
                 while (run && receivingClient != null)
                 {
@@ -232,24 +244,25 @@ namespace DopDFDiscover
                             if (id == "Doppler DDF6510" || id == "Doppler DDF6280")
                             {
                                 string ipAddress = $"{receivedBytes[18].ToString()}.{receivedBytes[17].ToString()}.{receivedBytes[16].ToString()}.{receivedBytes[15].ToString()}";
-                                // Read as a signed 16-bit value in machine byte order, so ports
-                                // above 32767 come out negative.
-                                var iport = BitConverter.ToInt16(receivedBytes, 19);
+                                // Read as an unsigned 16-bit value in machine byte order.
+                                var iport = BitConverter.ToUInt16(receivedBytes, 19);
                                 string macAddress = $"{receivedBytes[21].ToString("X2")}-{receivedBytes[22].ToString("X2")}-{receivedBytes[23].ToString("X2")}-{receivedBytes[24].ToString("X2")}-{receivedBytes[25].ToString("X2")}-{receivedBytes[26].ToString("X2")}";
                                 if (IPAddress.TryParse(ipAddress, out var _))
                                 {
                                     // A known unit only has its time refreshed; model, port and
                                     // MAC keep the values from its first beacon.
-                                    if (!discoveredDFs.ContainsKey(ipAddress))
+                                    // The lock keeps the sweep from removing the unit between the
+                                    // check and the update.
+                                    lock (lockObject)
                                     {
-                                        lock (lockObject)
+                                        if (!discoveredDFs.ContainsKey(ipAddress))
                                         {
                                             discoveredDFs.Add(ipAddress, new DFIdentification() { DFModel = id, IPAddressStr = ipAddress, IPort = iport, MacAdddress = macAddress, UpdateTime = DateTime.Now });
                                         }
-                                    }
-                                    else
-                                    {
-                                        discoveredDFs[ipAddress].UpdateTime = DateTime.Now;
+                                        else
+                                        {
+                                            discoveredDFs[ipAddress].UpdateTime = DateTime.Now;
+                                        }
                                     }
                                 }
                             }
@@ -264,13 +277,16 @@ namespace DopDFDiscover
                             if (IPAddress.TryParse(connectToIPAddress, out var _) || IPAddress.TryParse(connectedFromIPAddress, out var _))
                             {
                                 DFIdentification df = null;
-                                if (discoveredDFs.TryGetValue(connectToIPAddress, out var df1))
+                                lock (lockObject)
                                 {
-                                    df = df1;
-                                }
-                                else if (discoveredDFs.TryGetValue(connectedFromIPAddress, out var df2))
-                                {
-                                    df = df2;
+                                    if (discoveredDFs.TryGetValue(connectToIPAddress, out var df1))
+                                    {
+                                        df = df1;
+                                    }
+                                    else if (discoveredDFs.TryGetValue(connectedFromIPAddress, out var df2))
+                                    {
+                                        df = df2;
+                                    }
                                 }
 
                                 if (df != null)
@@ -307,6 +323,7 @@ namespace DopDFDiscover
                     }
 
                 }
+                receivingClient?.Close();
 
 
 

@@ -166,7 +166,7 @@ public class CrcCalc
                 InitCalc(0x04c11db7, 0xffffffff, 0x00000000, 1, 32);
                 break;
             case Crst.XModemCrc:
-                InitCalc(0x8408, 0x0000, 0x0000, 1, 16);    // Use CCITT polynomial
+                InitCalc(0x1021, 0x0000, 0x0000, 0, 16);    // Use CCITT polynomial
                 break;
             case Crst.ZModemCrc16:
                 InitCalc(0x1021, 0x0000, 0x0000, 0, 16);

@@ -299,8 +299,11 @@ namespace DopplerDFLibrary
             cmdBytes[0] = (byte)portParams.portNumber;
 
             // The baud rate is sent as the bit index of rate/1200, e.g. 9600 / 1200 = 8 gives
-            // index 3, and 115200 / 1200 = 96 gives 5, the lowest set bit.
+            // index 3. The unit reads the index back as 1200 * 2^index, so rates below 1200 or
+            // that are not 1200 times a power of two, such as 115200, have no index.
             int baudDivisor = portParams.baudRate / 1200;
+            if (baudDivisor == 0 || (baudDivisor & (baudDivisor - 1)) != 0)
+                throw new ArgumentOutOfRangeException(nameof(portParams), portParams.baudRate, "The unit takes 1200 baud times a power of two");
 
             int baudBitFlags = 0;
             int baudIndex = 0;

@@ -206,7 +206,8 @@ namespace DopplerDFLibrary
                     }
                     catch (Exception)
                     {
-                        return;
+                        // The task faults, so the caller's log shows the port could not be bound.
+                        throw;
                     }
 
                     while (true)
@@ -228,9 +229,9 @@ namespace DopplerDFLibrary
                             if ((dfI.DFModel != "Doppler DDF6510") && (dfI.DFModel != "Doppler DDF6280")) continue;
 
                             dfI.IPAddressStr = bytes[18] + "." + bytes[17] + "." + bytes[16] + "." + bytes[15];
-                            // Read with machine byte order from bytes 19..20, so the same wire
+                            // Read unsigned with machine byte order from bytes 19..20, so the same wire
                             // bytes give different values on big- and little-endian hosts.
-                            dfI.IPort = BitConverter.ToInt16(bytes, 19);
+                            dfI.IPort = BitConverter.ToUInt16(bytes, 19);
                             dfI.MacAdddress = bytes[21].ToString("X2") + "-" + bytes[22].ToString("X2") + "-" + bytes[23].ToString("X2") + "-" + bytes[24].ToString("X2") + "-" + bytes[25].ToString("X2") + "-" + bytes[26].ToString("X2");
 
                             if (IPAddress.TryParse(dfI.IPAddressStr, out _))

@@ -538,7 +538,7 @@ namespace DopplerDFLibrary
         private string rcvdString = string.Empty;
         private int gpsQuality;
 
-        private bool receiverInUseSupportsScanAndSearch = true;
+        private bool receiverInUseSupportsScanAndSearch = false; // as RxSupportsScanAndSearch gives the starting ICOM_R8500
 
         private Dictionary<int, CALLENEXCommandDecoder> commandDictionary;
 
@@ -1576,8 +1576,10 @@ namespace DopplerDFLibrary
                         Properties.Settings.Default.Save();
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    log.Error("Self test decode error", e);
+                    return false;
                 }
             }
             return true;
@@ -1684,8 +1686,8 @@ namespace DopplerDFLibrary
         /// <returns>Success or failure of the decoding process</returns>
         private bool AudioPortDecoder(byte[] recvdBytes)
         {
-            // A signed 16-bit port at offset 0.
-            AudioPort = BitConverter.ToInt16(recvdBytes, 0);
+            // An unsigned 16-bit port at offset 0.
+            AudioPort = BitConverter.ToUInt16(recvdBytes, 0);
             if (recvdBytes.Length > 2)
             {
                 int spare = BitConverter.ToInt32(recvdBytes, 2); 
@@ -2490,7 +2492,7 @@ namespace DopplerDFLibrary
                 measure.RotDirection = Bearing.RotationDirection.AVG;
                 if (measurements.Length > 9)
                 {
-                    if (measurements[8].Contains("CW"))
+                    if (measurements[8].Contains("CW") && !measurements[8].Contains("CCW"))
                     {
                         measure.RotDirection = Bearing.RotationDirection.CW;
                     }
@@ -2978,7 +2980,7 @@ namespace DopplerDFLibrary
         /// <returns>Success or failure of the decoding process</returns>
         private bool UnitIDDecoder(byte[] rcvdBytes)
         {
-            unitID = rcvdBytes[0];
+            UnitID = rcvdBytes[0];
             return true;
         }
 
@@ -3014,7 +3016,7 @@ namespace DopplerDFLibrary
                                     break;
                                 case AveragesMsg: Averages = int.Parse(parms[1]); ; break;
                                 case AttenuatorMsg: Attenuator = int.Parse(parms[1]) == 1; break;
-                                case VolumeMsg: volume = int.Parse(parms[1]); break;
+                                case VolumeMsg: VolumeDecoder(new[] { byte.Parse(parms[1]) }); break;
                                 case RXTypeMsg: Receiver = (ReceiverType)int.Parse(parms[1]); break;
                                 case SampleTimeMsg: SampleTime = int.Parse(parms[1]); break;
                                 case ThresholdMsg: Threshold = int.Parse(parms[1]); break;

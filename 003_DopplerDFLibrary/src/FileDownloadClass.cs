@@ -129,7 +129,8 @@ namespace DopplerDFLibrary
             fileBytes = null;
             fileName = String.Empty;
             status = FileStatus.IDLE;
-            // The event is replaced, so callers must re-read ByteReceivedEvent after Reset.
+            // The event is released and replaced, so callers must re-read ByteReceivedEvent after Reset.
+            bytesReceivedEvent?.Dispose();
             bytesReceivedEvent = new AutoResetEvent(false);
         }
 

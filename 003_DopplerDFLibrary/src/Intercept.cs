@@ -14,8 +14,8 @@ namespace DopplerDFLibrary
         public string TempBearingFileName
         {
             get { return tempBearingFileName; }
-            // Each assignment opens a new writer, creating or overwriting that file.
-            set { tempBearingFileName = value; bearingFileStream = new StreamWriter(tempBearingFileName); }
+            // Each assignment closes the earlier writer and opens a new one, creating or overwriting that file.
+            set { tempBearingFileName = value; bearingFileStream?.Dispose(); bearingFileStream = new StreamWriter(tempBearingFileName); }
         }
         [JsonIgnore]
         public string TempAudioFileName { get; set; }

@@ -20,6 +20,8 @@ namespace DopplerDFLibrary
         public bool ExceededMinSize { get; private set; }
 
         private int size = 0;
+        // Enqueue and Read change the count from different threads; each change is made whole under this lock.
+        private readonly object sizeLock = new();
         public int Size
         {
             get => size;
@@ -29,7 +31,7 @@ namespace DopplerDFLibrary
             {
                 if (size != value)
                 {
-                    if (size < 0)
+                    if (value < 0)
                         size = 0;
                     else
                     {
@@ -91,13 +93,13 @@ namespace DopplerDFLibrary
             if (QueueEnabled)
             {
                 audioQueue.Enqueue(timeTaggedAudio);
-                Size += timeTaggedAudio.Size;
+                lock (sizeLock) Size += timeTaggedAudio.Size;
             }
         }
 
         /// <summary>
         /// Sized from the byte count at the start, so it must not run alongside Read or Enqueue; a
-        /// partly read record held by Read is not included.
+        /// partly read record held by Read is not included and stays counted.
         /// </summary>
         public byte[] ReadAll()
         {
@@ -108,6 +110,7 @@ namespace DopplerDFLibrary
                 Buffer.BlockCopy(result.AudioBytes, 0, ret, ndx, result.AudioBytes.Length);
                 ndx += result.AudioBytes.Length;
             }
+            Size = lastSample == null ? 0 : lastSample.AudioBytes.Length - indexInLastSample;
             return ret;
         }
   
@@ -166,14 +169,14 @@ namespace DopplerDFLibrary
                 // On any failure the byte count is left as it was.
                 nIndex = 0;
             }
-            Size -= nIndex;
+            lock (sizeLock) Size -= nIndex;
             return  nIndex > 0;
 
         }
 
         /// <summary>
-        /// Hands over all queued records and resets the count; a record partly consumed by Read
-        /// stays held.
+        /// Hands over all queued records; a record partly consumed by Read stays held, and the
+        /// count keeps only its remaining bytes.
         /// </summary>
         internal Queue<TimeTaggedAudio> GetAudioSamples()
         {
@@ -182,7 +185,7 @@ namespace DopplerDFLibrary
             {
                 ret.Enqueue(audioTaggedAudio);
             }
-            Size = 0;
+            Size = lastSample == null ? 0 : lastSample.AudioBytes.Length - indexInLastSample;
             return ret;
         }
     }

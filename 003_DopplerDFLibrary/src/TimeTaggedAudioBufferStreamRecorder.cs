@@ -79,8 +79,9 @@ namespace DopplerDFLibrary
                         RecordStartTime = timeTaggedAudio.TimeTag;
                     }
 
-                    // If file creation failed the stream is still null and this line throws.
-                    if (audioRecordingStream.CanWrite)
+                    // If file creation failed the stream is still null, the block is not written and
+                    // the next block tries again.
+                    if (audioRecordingStream?.CanWrite == true)
                     {
                         try
                         {

@@ -37,16 +37,11 @@ namespace DopplerDFLibrary
             bw.Write((Byte)0);
             bw.Write((Byte)0);
             int val32 = 0;
-            Byte[] valBytes = BitConverter.GetBytes(length);
-            Array.Reverse(valBytes);
             for (int i = 0; i < 4; i++)
             {
-                // Each byte keeps its low 7 bits and has its top bit moved up one place; with the
-                // 9-bit shifts that spreads the size over 7 bits per byte.
-                int temp = (((Byte)(valBytes[i] & 0x7f)) | (((Byte)(valBytes[i] & 0x80)) << 1));
-                val32 |= temp;
-                if (i != 3)
-                    val32 <<= 9;
+                // Byte i (from the low end) holds bits 7*i to 7*i+6 of the size, so each byte
+                // carries 7 bits and its top bit stays clear.
+                val32 |= ((length >> (7 * i)) & 0x7f) << (8 * i);
             }
             var k = BitConverter.GetBytes(val32);
             Array.Reverse(k);
@@ -94,13 +89,14 @@ namespace DopplerDFLibrary
                         await br.BaseStream.CopyToAsync(bw.BaseStream);
                     }
                 }
-                // The original is replaced only after the full copy succeeds.
-                File.Delete(intercept.AudioFileName);
-                File.Move(tFileName, intercept.AudioFileName);
+                // The original is replaced only after the full copy succeeds, in one step.
+                File.Move(tFileName, intercept.AudioFileName, true);
             }
             catch (Exception ex)
             {
                 log.Error("Error in writing mp3 with header", ex);
+                File.Delete(tFileName);
+                throw;
             }
         }
 
@@ -195,10 +191,11 @@ namespace DopplerDFLibrary
             List<Intercept> tiList = new List<Intercept>();
             foreach (var file in files)
             {
-                // Matches "mp3" anywhere in the path, not only the extension.
-                if (file.Contains("mp3"))
+                // Only .mp3 files, and of those only the ones that carry an intercept tag.
+                if (Path.GetExtension(file).Equals(".mp3", StringComparison.OrdinalIgnoreCase))
                 {
-                    tiList.Add(Utilities.ReadIntercept(file));
+                    Intercept intercept = Utilities.ReadIntercept(file);
+                    if (intercept != null) tiList.Add(intercept);
                 }
             }
             return tiList;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using log4net;
@@ -54,7 +55,7 @@ namespace Utilities
                 var fileContents = await fileResponse.Content.ReadAsStringAsync();
                 string[] fileLines = fileContents.Split('\n');
                 log.Info("Version received from server is "+  fileLines[0]);
-                bool newVersionAvailable = !fileContents.Contains(currentVersion);
+                bool newVersionAvailable = fileLines[0].Trim() != currentVersion;
 
 
                 if (newVersionAvailable)
@@ -92,6 +93,8 @@ namespace Utilities
                             httpClient.Dispose();
                             return false;
                         }
+                        // Only the status is read, which stays readable after the response is released.
+                        response.Dispose();
 
                         if (response.IsSuccessStatusCode)
                         {
@@ -127,7 +130,7 @@ namespace Utilities
                 double progressReport = 0;
                 
                 log.Info("Entering new version download and install");
-                var response = await httpClient.GetAsync(NewVersionURL, HttpCompletionOption.ResponseHeadersRead);
+                using var response = await httpClient.GetAsync(NewVersionURL, HttpCompletionOption.ResponseHeadersRead);
 
                 log.Info("Received response from server");
                 if (response.IsSuccessStatusCode)
@@ -156,7 +159,7 @@ namespace Utilities
 
                     log.Info("Download from server complete");
 
-                    // 3. Run the installer with elevated privileges. Prefer running MSI via msiexec (so we can pass /i)
+                    // 3. Once Windows has verified the installer's signature, run it with elevated privileges. Prefer running MSI via msiexec (so we can pass /i)
                     // and request elevation with "runas". If the installer is not an MSI, run the executable directly with "runas".
                     try
                     {
@@ -164,6 +167,13 @@ namespace Utilities
                         {
                             log.Error("Installer file not found: " + filePath);
                             return (false, "Installer file not found");
+                        }
+
+                        if (!HasValidSignature(filePath))
+                        {
+                            log.Error("Installer signature is not valid: " + filePath);
+                            File.Delete(filePath);
+                            return (false, "Installer signature is not valid");
                         }
 
                         var extension = Path.GetExtension(filePath)?.ToLowerInvariant() ?? string.Empty;
@@ -280,6 +290,63 @@ namespace Utilities
                 return (false,ex.Message);
             }
         }
+
+        /// <summary>
+        /// True only when Windows (WinVerifyTrust) finds a valid Authenticode signature on the file that
+        /// chains to a trusted root; an unsigned or altered file, or a system that cannot check, gives false.
+        /// </summary>
+        private static bool HasValidSignature(string path)
+        {
+            IntPtr fileName = Marshal.StringToHGlobalUni(path);
+            IntPtr fileInfo = Marshal.AllocHGlobal(Marshal.SizeOf<WinTrustFileInfo>());
+            try
+            {
+                Marshal.StructureToPtr(new WinTrustFileInfo { cbStruct = (uint)Marshal.SizeOf<WinTrustFileInfo>(), pcwszFilePath = fileName }, fileInfo, false);
+                var data = new WinTrustData { cbStruct = (uint)Marshal.SizeOf<WinTrustData>(), dwUIChoice = 2 /* no UI */, dwUnionChoice = 1 /* a file */, pFile = fileInfo };
+                Guid genericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+                return WinVerifyTrust(new IntPtr(-1), ref genericVerifyV2, ref data) == 0;
+            }
+            catch (Exception ex)
+            {
+                log.Error("Unable to verify the installer's signature", ex);
+                return false;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(fileInfo);
+                Marshal.FreeHGlobal(fileName);
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustFileInfo
+        {
+            public uint cbStruct;
+            public IntPtr pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
+        [DllImport("wintrust.dll")]
+        private static extern int WinVerifyTrust(IntPtr hwnd, ref Guid pgActionID, ref WinTrustData pWVTData);
 
         private static string GetFileNameFromUrl(string url)
         {

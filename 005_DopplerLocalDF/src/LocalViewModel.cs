@@ -85,26 +85,35 @@ namespace Doppler_Local_DF
 
                 string jsonStr;
 
-                using (var sr = new StreamReader(pipeClient))
+                // A broken pipe or a reply that is not a unit list is shown as a status message,
+                // and polling goes on.
+                try
                 {
-                    // Handle DF Introduction messages
-                    jsonStr = sr.ReadToEnd();
-                    List<DFIdentification> list = JsonConvert.DeserializeObject<List<DFIdentification>>(jsonStr);
-                    // Timer ticks run on a pool thread, so collection changes must go through the
-                    // UI dispatcher; when there is no application, the update is skipped.
-                    Application.Current?.Dispatcher.Invoke(() =>
+                    using (var sr = new StreamReader(pipeClient))
                     {
-                        // An empty or literal null reply deserializes to null and empties the
-                        // list.
-                        if (list == null)
+                        // Handle DF Introduction messages
+                        jsonStr = sr.ReadToEnd();
+                        List<DFIdentification> list = JsonConvert.DeserializeObject<List<DFIdentification>>(jsonStr);
+                        // Timer ticks run on a pool thread, so collection changes must go through the
+                        // UI dispatcher; when there is no application, the update is skipped.
+                        Application.Current?.Dispatcher.Invoke(() =>
                         {
-                            LocalDirectionFinders.Clear();
-                        }
-                        else
-                        {
-                            LocalDirectionFinders = new ObservableCollection<DFIdentification>(list);
-                        }
-                    });
+                            // An empty or literal null reply deserializes to null and empties the
+                            // list.
+                            if (list == null)
+                            {
+                                LocalDirectionFinders.Clear();
+                            }
+                            else
+                            {
+                                LocalDirectionFinders = new ObservableCollection<DFIdentification>(list);
+                            }
+                        });
+                    }
+                }
+                catch (Exception)
+                {
+                    Status = "Error in reading from DopDFDiscover Service";
                 }
                 pollTimer.Start();
             }

@@ -24,6 +24,8 @@ namespace DopplerDFLibrary.DFIdentify
         private static Visibility haveOne = Visibility.Collapsed;
 
         private static System.Timers.Timer pollTimer;
+        // Cleared by Shutdown so that a tick still running then does not start the timer again.
+        private static volatile bool monitoring;
 
         public static ObservableCollection<DFIdentification> LocalDirectionFinders
         {
@@ -45,13 +47,14 @@ namespace DopplerDFLibrary.DFIdentify
         {
             pollTimer = new System.Timers.Timer();
             pollTimer.Interval = 1000;
+            monitoring = true;
             pollTimer.Elapsed += (s, o) =>
             {
 
                 using (var client = new NamedPipeClientStream(".", "DopDiscoverPipe", PipeDirection.In))
                 {
                     // Stopped so ticks never overlap. The connect timeout alone equals the
-                    // interval. Every exit path below must restart the timer.
+                    // interval. Every exit path below must restart the timer unless Shutdown ran.
                     pollTimer.Stop();
                     try
                     {
@@ -62,7 +65,7 @@ namespace DopplerDFLibrary.DFIdentify
                     catch
                     {
                         status = "Error in connecting to DopDFDiscover Service";
-                        pollTimer.Start();
+                        if (monitoring) pollTimer.Start();
                         return;
                     }
 
@@ -143,18 +146,19 @@ namespace DopplerDFLibrary.DFIdentify
                     }
                     catch
                     {
-                        pollTimer.Start();
+                        if (monitoring) pollTimer.Start();
                         return;
                     }
                 }
 
-                pollTimer.Start();
+                if (monitoring) pollTimer.Start();
             };
             pollTimer.Start();
         }
 
         public static void Shutdown()
         {
+            monitoring = false;
             pollTimer.Stop();
         }
 

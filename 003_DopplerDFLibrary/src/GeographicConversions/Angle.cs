@@ -160,10 +160,11 @@ namespace DopplerDFLibrary.GeographicConversions
 					return angleValue.ToString("##0.00#####");
 				case AngleFormat.DMS:
 					// Example: 12.5125 prints as 12° 30' 45.00". For negative angles only the
-					// degrees carry the sign, since minutes and seconds are made positive.
-					return (degrees.ToString("0\u00b0 ") + minutes.ToString() + "\' " + seconds.ToString("##0.00") + "\"");
+					// degrees carry the sign, since minutes and seconds are made positive; below one
+					// degree the zero degrees get an explicit minus sign.
+					return ((angleValue < 0 && degrees == 0 ? "-" : "") + degrees.ToString("0\u00b0 ") + minutes.ToString() + "\' " + seconds.ToString("##0.00") + "\"");
 				case AngleFormat.DM:
-					return (degrees.ToString("0\u00b0 ") + (minutes + (seconds / 60)).ToString("##0.00###") + "\'");
+					return ((angleValue < 0 && degrees == 0 ? "-" : "") + degrees.ToString("0\u00b0 ") + (minutes + (seconds / 60)).ToString("##0.00###") + "\'");
 				default:
 					return angleValue.ToString();
 			}

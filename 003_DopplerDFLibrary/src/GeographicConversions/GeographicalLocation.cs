@@ -165,10 +165,12 @@ namespace DopplerDFLibrary.GeographicConversions
             if (error_code == 0)
             {
                 // The MGRS converter returns radians, so both values are turned into degrees. A
-                // location is set only when the error code is zero.
+                // location is set only when the error code is zero; any other code throws.
                 this.latitude = new Latitude(latitude * 180.0 / Math.PI);
                 this.longitude = new Longitude(longitude * 180.0 / Math.PI);
             }
+            else
+                throw new ArgumentException("Not a valid MGRS location: " + mgrsStr, nameof(mgrsStr));
         }
         #endregion Constructors
 
@@ -243,8 +245,7 @@ namespace DopplerDFLibrary.GeographicConversions
                             degLong = -degLong;
                         else if (SubStrings[3].Trim() != "E")
                             return false;
-                        SetLocation(degLat, degLong);
-                        return true;
+                        return SetLocation(degLat, degLong);
                     }
                     return false;
                 case LocationFormat.DMS:
@@ -271,8 +272,7 @@ namespace DopplerDFLibrary.GeographicConversions
                             degLong = -degLong;
                         else if (SubStrings[4].Trim() != "E")
                             return false;
-                        SetLocation(degLat, degLong);
-                        return true;
+                        return SetLocation(degLat, degLong);
                     }
                     return false;
             }
