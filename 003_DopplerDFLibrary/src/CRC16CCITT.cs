@@ -104,14 +104,14 @@ public class CrcCalc
         Crc16, Crc32, JamCrc, XModemCrc, ZModemCrc16, ZModemCrc32
     }
 
-    UInt64[] acrpt;
+    UInt64[] table;
 
-    UInt64 crp;
-    UInt64 crgi;
-    UInt64 crxo;
+    UInt64 polynomial;
+    UInt64 initialValue;
+    UInt64 finalXor;
 
-    byte fcrr;
-    byte crwd;
+    byte reflectFlag;
+    byte width;
 
     /// <summary>
     /// Reverses the lowest w bits; e.g. 0b0001 with w = 4 gives 0b1000.
@@ -122,7 +122,7 @@ public class CrcCalc
         for (int i = 1; i < w + 1; i++)
         {
             if ((toref & 1) != 0)
-                reflected |= (UInt64)((Int64)1) << (w - i);
+                reflected |= 1UL << (w - i);
             toref >>= 1;
         }
         return reflected;
@@ -132,28 +132,28 @@ public class CrcCalc
     {
         // The final XOR value is undone before the step and reapplied after it, so the running
         // value always holds the finished CRC.
-        crc ^= crxo;
-        if (fcrr != 0)
+        crc ^= finalXor;
+        if (reflectFlag != 0)
         {
-            crc = (crc >> 8) ^ acrpt[(UInt64)(((crc & 0x000000ff) ^ (UInt64)sCrc))];
+            crc = (crc >> 8) ^ table[(UInt64)(((crc & 0x000000ff) ^ (UInt64)sCrc))];
         }
         else
         {
-            crc = (crc << 8) ^ acrpt[(UInt64)(((crc >> (crwd - 8)) & 0x000000ff) ^ ((UInt64)sCrc))];
+            crc = (crc << 8) ^ table[(UInt64)(((crc >> (width - 8)) & 0x000000ff) ^ ((UInt64)sCrc))];
         }
-        crc ^= crxo;
-        // Keeps only the low crwd bits; e.g. width 16 gives 0xFFFF.
-        return crc & ((UInt64)(0xFFFFFFFF >> (32 - crwd)));
+        crc ^= finalXor;
+        // Keeps only the low width bits; e.g. width 16 gives 0xFFFF.
+        return crc & ((UInt64)(0xFFFFFFFF >> (32 - width)));
     }
 
     public UInt64 Init()
     {
-        return (UInt64)(((fcrr == 0) ? (crgi ^ crxo) : (Reflect(crgi, crwd) ^ crxo)));
+        return (UInt64)(((reflectFlag == 0) ? (initialValue ^ finalXor) : (Reflect(initialValue, width) ^ finalXor)));
     }
 
     public CrcCalc(Crst crst)
     {
-        acrpt = new UInt64[0x100];
+        table = new UInt64[0x100];
         switch(crst)
         {
             case Crst.Crc16:
@@ -178,19 +178,19 @@ public class CrcCalc
 
     }
 
-    public CrcCalc(UInt64 crpNew, UInt64 crgiNew, UInt64 crxoNew, byte fcrrNew, byte crwdNew)
+    public CrcCalc(UInt64 polynomialNew, UInt64 initialValueNew, UInt64 finalXorNew, byte reflectFlagNew, byte widthNew)
     {
-        acrpt = new UInt64[0x100];
-        InitCalc(crpNew, crgiNew, crxoNew, fcrrNew, crwdNew);
+        table = new UInt64[0x100];
+        InitCalc(polynomialNew, initialValueNew, finalXorNew, reflectFlagNew, widthNew);
     }
 
-    private void InitCalc(UInt64 crpNew, UInt64 crgiNew, UInt64 crxoNew, byte fcrrNew, byte crwdNew)
+    private void InitCalc(UInt64 polynomialNew, UInt64 initialValueNew, UInt64 finalXorNew, byte reflectFlagNew, byte widthNew)
             {
-                crp  = crpNew;
-                crgi = crgiNew;
-                crxo = crxoNew;
-                fcrr = fcrrNew;
-                crwd = crwdNew;
+                polynomial = polynomialNew;
+                initialValue = initialValueNew;
+                finalXor = finalXorNew;
+                reflectFlag = reflectFlagNew;
+                width = widthNew;
 
                 UInt64 nb;
 
@@ -198,15 +198,15 @@ public class CrcCalc
                 {
                     // A reflected table is built from the reversed byte and reversed back at the
                     // end.
-                    acrpt[nb] = (UInt64)((fcrr != 0) ? Reflect(nb, 8) : nb) << (crwd - 0x08);
+                    table[nb] = (UInt64)((reflectFlag != 0) ? Reflect(nb, 8) : nb) << (width - 0x08);
 
                     for (UInt64 i = 0; i < 8; i++)
                     {
-                        acrpt[nb] = (UInt64)((acrpt[nb] << 0x01) ^ (((acrpt[nb] & 1UL << (crwd - 0x01)) != 0) ? crp : 0x0));
+                        table[nb] = (UInt64)((table[nb] << 0x01) ^ (((table[nb] & 1UL << (width - 0x01)) != 0) ? polynomial : 0x0));
                     }
 
-                    if (fcrr != 0)
-                        acrpt[nb] = Reflect(acrpt[nb], crwd);
+                    if (reflectFlag != 0)
+                        table[nb] = Reflect(table[nb], width);
                 }
             }
         }
