@@ -37,7 +37,6 @@ namespace Utilities
 
         public static async Task<bool> NewVersionAvailableAsync(string versionCheckFileName)
         {
-            var assembly = Assembly.GetExecutingAssembly();
             AssemblyName name = Assembly.GetEntryAssembly()?.GetName() ?? Assembly.GetExecutingAssembly().GetName();
 
             Version version = name.Version;
@@ -159,7 +158,7 @@ namespace Utilities
 
                     log.Info("Download from server complete");
 
-                    // 3. Once Windows has verified the installer's signature, run it with elevated privileges. Prefer running MSI via msiexec (so we can pass /i)
+                    // Once Windows has verified the installer's signature, run it with elevated privileges. Prefer running MSI via msiexec (so we can pass /i)
                     // and request elevation with "runas". If the installer is not an MSI, run the executable directly with "runas".
                     try
                     {
@@ -364,9 +363,9 @@ namespace Utilities
             catch (UriFormatException)
             {
                 // Fallback for relative or malformed URL: take the part after the last '/'
-                string unchecked1 = WebUtility.UrlDecode(url);
-                int idx = unchecked1.LastIndexOf('/');
-                string candidate = idx >= 0 ? unchecked1.Substring(idx + 1) : unchecked1;
+                string decodedUrl = WebUtility.UrlDecode(url);
+                int idx = decodedUrl.LastIndexOf('/');
+                string candidate = idx >= 0 ? decodedUrl.Substring(idx + 1) : decodedUrl;
                 return candidate;
             }
         }
