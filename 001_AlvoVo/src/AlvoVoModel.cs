@@ -678,8 +678,7 @@ internal class AlvoVoModel : Notifier
                         line = await sr.ReadLineAsync(flashCancel.Token);
                     }
 
-                    line = "S7058000007B";
-                    sb.Append(line);
+                    sb.Append("S7058000007B");
                     hexStrings.Enqueue(sb.ToString());
                     UIThreadHelper.RunOnUIThread(() => OnPropertyChanged(nameof(HexStringsCount)));
                     return true;

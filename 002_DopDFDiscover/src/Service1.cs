@@ -101,8 +101,6 @@ namespace DopDFDiscover
 
         protected override void OnStop()
         {
-            
-            var Ct = cs.Token;
             cs.Cancel();
             EventLog.WriteEntry("Doppler DF Discover stopped");
 
@@ -300,7 +298,7 @@ namespace DopDFDiscover
                                     df.Longitude = lon;
                                     // Low nibble is the receiver, bit 4 GPS, bit 5 compass. A flag
                                     // byte of 0x25 gives receiver 5, compass present, no GPS.
-                                    df.Receiver = (int)(receivedBytes[15] & 0xf);
+                                    df.Receiver = receivedBytes[15] & 0xf;
                                     df.HasGPS = (receivedBytes[15] & 0x10) > 0;
                                     df.HasCompass = (receivedBytes[15] & 0x20) > 0;
                                     df.Connections = receivedBytes[12];

@@ -157,7 +157,7 @@ namespace DopplerDFLibrary
                                         // as no units and removes every entry.
                                         if (dfs == null || dfs.FirstOrDefault(q => dfI.IPAddressStr == q.IPAddressStr) == null)
                                         {
-                                            discoveredDFs.TryRemove(dfI.IPAddressStr, out var dfRemove);
+                                            discoveredDFs.TryRemove(dfI.IPAddressStr, out _);
                                             dfI.Found = false;
                                             dfFoundFunc?.Report(dfI);
                                         }
@@ -288,7 +288,7 @@ namespace DopplerDFLibrary
                                 // position update.
                                 if (!newDfI.Found)
                                 {
-                                    log.Info("DF on " + ipAddress.ToString() + " ready for connection");
+                                    log.Info("DF on " + ipAddress + " ready for connection");
 
                                     // Set before the report, so the unit is reported as found.
                                     newDfI.Found = true;

@@ -8,7 +8,7 @@ namespace DopplerDFLibrary
     {
         public byte[] CmdBytes { get; set; }
         public int CmdId { get; set; }
-        System.TimeSpan waitTime = TimeSpan.FromSeconds(3);
+        System.TimeSpan waitTime = TimeSpan.FromSeconds(defaultWaitSeconds);
         public TimeSpan WaitTime { get => waitTime; set => waitTime = value; }
         /// <summary>
         /// Upper bound on total waiting, allowing half a second extra per try; e.g. MaxTries 3 with
@@ -18,7 +18,7 @@ namespace DopplerDFLibrary
         
         DateTime timeSent;
         int tries = 0;
-        const int wt = 3;
+        const int defaultWaitSeconds = 3;
         private SemaphoreSlim receivedEvent;
 
 

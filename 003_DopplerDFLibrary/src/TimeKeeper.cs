@@ -58,9 +58,6 @@ namespace DopplerDFLibrary
 
                     timeDifference = smoothedOffset;
                 }
-
-                TimeSpan instantaneousDelay = DateTime.UtcNow - sysNow;
-
             }
         }
 

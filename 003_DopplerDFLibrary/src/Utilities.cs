@@ -18,7 +18,7 @@ namespace DopplerDFLibrary
         /// Mono at 7812 Hz; without an explicit bit depth NAudio uses 16-bit, which the
         /// byte-to-time maths elsewhere assumes.
         /// </summary>
-        public static WaveFormat DopWaveFormat = new WaveFormat(7812, 1);
+        public static WaveFormat DopWaveFormat = new WaveFormat(DopSamplingRate, 1);
         public const int Mp3SamplingRate = 12000;
         public const int DopSamplingRate = 7812;
 
@@ -151,13 +151,13 @@ namespace DopplerDFLibrary
                 {
                     // Skips the version and flags bytes to reach the size.
                     br.ReadBytes(3);
-                    var versionBytes = br.ReadBytes(4);
+                    var sizeBytes = br.ReadBytes(4);
                     uint len = 0;
                     for (int i = 0; i < 4; i++)
                     {
                         // Rebuilds the size from four 7-bit groups; e.g. bytes 00 00 02 01 give
                         // 2*128 + 1 = 257.
-                        len |= (uint)versionBytes[i] << (7 * (3 - i));
+                        len |= (uint)sizeBytes[i] << (7 * (3 - i));
                     }
                     while (br.BaseStream.Position < (len + 10))
                     {

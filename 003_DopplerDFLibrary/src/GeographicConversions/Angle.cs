@@ -42,7 +42,7 @@ namespace DopplerDFLibrary.GeographicConversions
 		{
 			// Signs are not combined: (-10, 30, 0) gives -10 + 0.5 = -9.5, not -10.5, so a
 			// negative angle needs negative minutes and seconds too.
-			angleValue = ((double)deg) + (((double)min) / 60) + (((double)sec) / 3600);
+			angleValue = deg + (((double)min) / 60) + (sec / 3600);
 		}
 
 		/// <summary>
@@ -62,7 +62,7 @@ namespace DopplerDFLibrary.GeographicConversions
 		public Angle(int deg, double min)
 		{
 			// Example: (12, 30.0) gives 12 + 30/60 = 12.5 degrees.
-			angleValue = ((double)deg) + (((double)min) / 60);
+			angleValue = deg + (min / 60);
 		}
 
 		/// <summary>

@@ -195,8 +195,7 @@ namespace DopplerDFLibrary.GeographicConversions
                         int error_code = MGRS.Convert_MGRS_To_Geodetic(locStr, out degLat, out degLong);
                         if (error_code == 0)
                         {
-                            bool ans = SetLocation(degLat * 180.0 / Math.PI, degLong * 180.0 / Math.PI);
-                            return ans;
+                            return SetLocation(degLat * 180.0 / Math.PI, degLong * 180.0 / Math.PI);
                         }
                         return false;
                     }
